@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using TaleWorlds.CampaignSystem;
@@ -57,6 +58,57 @@ namespace LimitChildren
             Hero hero = MainHero(30, 4);
             Start("MaxNumberOfKids", "4");
             Assert.Equal(0f, new DefaultPregnancyModel().GetDailyChanceOfPregnancyForHero(hero));
+        }
+
+        [Theory]
+        [InlineData("True", "2", 2)]
+        [InlineData("False", "2", 4)]
+        [InlineData("True", "-1", 0)]
+        public void DailyTick_RemovesTheChildrenBeyondTheCapFromTheEnd(string removeKidsAtTick, string maxKids, int left)
+        {
+            Hero hero = MainHero(30, 4);
+            List<Hero> children = hero.Children.ToList();
+            Start("RemoveKids", "True", "MaxNumberOfKids", maxKids);
+            WriteSettings("RemoveKids", removeKidsAtTick, "MaxNumberOfKids", maxKids);
+            CampaignEvents.AfterDailyTickEvent.Invoke();
+            Assert.Equal(children.Take(left), hero.Children);
+            Assert.Equal(children.Select((child, i) => i >= left), children.Select(child => child.IsDead));
+        }
+
+        // 0 children: 6.5 * 0.02 * 0.5 at 18; 1 child: no multiplier key; 2 children: at the cap.
+        [Theory]
+        [InlineData(0, 0.065f)]
+        [InlineData(1, 0f)]
+        [InlineData(2, 0f)]
+        public void Chance_FollowsAgeMultiplierAndCap(int children, float chance)
+        {
+            Hero hero = MainHero(18, children);
+            Start("MaxNumberOfKids", "2", "GetDailyChanceOfPregnancy_CurrentKidCount_Multiplier_0", "0.5", "GetDailyChanceOfPregnancy_CurrentKidCount_Multiplier_2", "1");
+            Assert.Equal(chance, new DefaultPregnancyModel().GetDailyChanceOfPregnancyForHero(hero), 4);
+        }
+
+        [Fact]
+        public void Rules_ReachOnlyTheHeroesTheSettingsName()
+        {
+            // Both at the cap: the main hero gets the rules' 0, the spouse the game's own chance.
+            Hero hero = MainHero(30, 2);
+            hero.Spouse.Children.AddRange(hero.Children);
+            Start("MaxNumberOfKids", "2", "ApplyRulesToALLHeroes", "False", "ApplyRulesToSpouse", "False");
+            DefaultPregnancyModel model = new DefaultPregnancyModel();
+            Assert.Equal(0f, model.GetDailyChanceOfPregnancyForHero(hero));
+            Assert.True(model.GetDailyChanceOfPregnancyForHero(hero.Spouse) > 0f);
+        }
+
+        // The game's own check takes 18 to 45; the settings' band here is 17 alone.
+        [Theory]
+        [InlineData("False", 50f, false)]
+        [InlineData("True", 18f, false)]
+        [InlineData("True", 17f, true)]
+        public void AgeCheck_IsTheGamesOrTheSettingsBand(string overrideAgeCriteria, float age, bool suitable)
+        {
+            Hero hero = MainHero(age, 0);
+            Start("OverrideAgeCriteria", overrideAgeCriteria, "OverrideAgeCriteria_MinAge", "17", "OverrideAgeCriteria_MaxAge", "17", "GetDailyChanceOfPregnancy_CurrentKidCount_Multiplier_0", "1");
+            Assert.Equal(suitable, new DefaultPregnancyModel().GetDailyChanceOfPregnancyForHero(hero) != 0f);
         }
     }
 }
