@@ -200,7 +200,7 @@ namespace LimitChildren
             // "..._Multiplier_2" for a hero with two children. A missing key gives "0", so every
             // count without its own setting ends with a chance of zero.
             string _kidMultiplier = config.ReadConfigValue("GetDailyChanceOfPregnancy_CurrentKidCount_Multiplier_" + hero.Children.Count.ToString(), "0");
-            float _multiplier = float.Parse(_kidMultiplier);
+            float _multiplier = float.Parse(_kidMultiplier, System.Globalization.CultureInfo.InvariantCulture);
             _res = _res * _multiplier;
             __result = _res;
             return false;

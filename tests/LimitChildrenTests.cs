@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using TaleWorlds.CampaignSystem;
@@ -75,13 +76,16 @@ namespace LimitChildren
             Assert.Equal(children.Select((child, i) => i >= left), children.Select(child => child.IsDead));
         }
 
-        // 0 children: 6.5 * 0.02 * 0.5 at 18; 1 child: no multiplier key; 2 children: at the cap.
+        // 0 children: 6.5 * 0.02 * 0.5 at 18, also where the culture writes 0,5; 1 child: no
+        // multiplier key; 2 children: at the cap.
         [Theory]
-        [InlineData(0, 0.065f)]
-        [InlineData(1, 0f)]
-        [InlineData(2, 0f)]
-        public void Chance_FollowsAgeMultiplierAndCap(int children, float chance)
+        [InlineData(0, 0.065f, "")]
+        [InlineData(0, 0.065f, "de-DE")]
+        [InlineData(1, 0f, "")]
+        [InlineData(2, 0f, "")]
+        public void Chance_FollowsAgeMultiplierAndCap(int children, float chance, string culture)
         {
+            CultureInfo.CurrentCulture = new CultureInfo(culture);
             Hero hero = MainHero(18, children);
             Start("MaxNumberOfKids", "2", "GetDailyChanceOfPregnancy_CurrentKidCount_Multiplier_0", "0.5", "GetDailyChanceOfPregnancy_CurrentKidCount_Multiplier_2", "1");
             Assert.Equal(chance, new DefaultPregnancyModel().GetDailyChanceOfPregnancyForHero(hero), 4);
