@@ -156,10 +156,10 @@ namespace LimitChildren
 
 
             // if here - we need to validate rules
-            int _reset = int.Parse(config.ReadConfigValue("MaxNumberOfKids", "4"));
+            int _maxKids = int.Parse(config.ReadConfigValue("MaxNumberOfKids", "4"));
             // At or above the cap the chance is forced to zero and the game's own method is
             // skipped, so capped heroes can never conceive.
-            if (hero.Children.Count >= _reset)
+            if (hero.Children.Count >= _maxKids)
             {
                 __result = 0f;
                 return false;
