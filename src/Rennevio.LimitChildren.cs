@@ -189,11 +189,11 @@ namespace LimitChildren
             float _res = 0f;
             if (hero.Spouse != null && hero.IsFertile && _isHeroAgeSuitableForPregnancy)
             {
-                ExplainedNumber _perkMultiplayer = new ExplainedNumber(1f);
-                Helpers.PerkHelper.AddPerkBonusForCharacter(DefaultPerks.Medicine.PerfectHealth, hero.Clan.Leader.CharacterObject, ref _perkMultiplayer);
+                ExplainedNumber _perkMultiplier = new ExplainedNumber(1f);
+                Helpers.PerkHelper.AddPerkBonusForCharacter(DefaultPerks.Medicine.PerfectHealth, hero.Clan.Leader.CharacterObject, ref _perkMultiplier);
                 // Base chance falls with age: at 18 it is 6.5 * 0.02 = 0.13, at 40 it is (6.5 - 22
                 // * 0.23) * 0.02 ≈ 0.029, then scaled by the perk multiplier.
-                _res = (float)((6.5 - (hero.Age - 18.0) * 0.23f) * 0.02f) * _perkMultiplayer.ResultNumber;
+                _res = (float)((6.5 - (hero.Age - 18.0) * 0.23f) * 0.02f) * _perkMultiplier.ResultNumber;
             }
 
             // Looks up a chance factor keyed by the hero's current child count, e.g.
