@@ -97,7 +97,7 @@ namespace LimitChildren
         {
             EasyConfig config = new EasyConfig();
             string _enableKidRemover = config.ReadConfigValue("RemoveKids", "False");
-            string _messageKidSetCount = "";
+            string _showRemoveKidsMessage = "";
             if (_enableKidRemover.ToUpper() == "TRUE")
             {
                 int _maxKids = int.Parse(config.ReadConfigValue("MaxNumberOfKids", "4"));
@@ -106,12 +106,12 @@ namespace LimitChildren
                 while (Hero.MainHero.Children.Count > _maxKids && Hero.MainHero.Children.Count > 0)
                 {
                     Hero _childToKill = Hero.MainHero.Children[Hero.MainHero.Children.Count - 1];
-                    _messageKidSetCount = config.ReadConfigValue("Show_RemoveKids_Message", "True");
+                    _showRemoveKidsMessage = config.ReadConfigValue("Show_RemoveKids_Message", "True");
 
                     // The child is taken out of the list before it is killed, which makes the
                     // count shrink on every pass whatever the kill action does.
                     Hero.MainHero.Children.RemoveAt(Hero.MainHero.Children.Count - 1);
-                    KillCharacterAction.ApplyByRemove(_childToKill, _messageKidSetCount.ToUpper() == "TRUE");
+                    KillCharacterAction.ApplyByRemove(_childToKill, _showRemoveKidsMessage.ToUpper() == "TRUE");
                 }
             }
         }
