@@ -126,7 +126,7 @@ namespace LimitChildren
         {
             EasyConfig config = new EasyConfig();
             string _applyRulesToMainHero = config.ReadConfigValue("ApplyRulesToMainHero", "True").ToUpper();
-            string _applyRulesToSpouse = config.ReadConfigValue("ApplyRulesToSpouse", "True").ToUpper(); ;
+            string _applyRulesToSpouse = config.ReadConfigValue("ApplyRulesToSpouse", "True").ToUpper();
             string _applyRulesToExSpouses = config.ReadConfigValue("ApplyRulesToExSpouses", "True").ToUpper();
             string _applyRulesToAllHeroes = config.ReadConfigValue("ApplyRulesToALLHeroes", "True").ToUpper();
 
